@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the scripts hold static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The shared scene helper: each test starts from an empty scene with its own data folder, and builds its
+/// objects under an inactive root that it activates, as Unity loads a scene.
+/// </summary>
+public abstract class SceneTest : IDisposable
+{
+	public const float Frame = 1f / 60f;
+	protected readonly string dataPath;
+	protected readonly GameObject root;
+	private TextWriter console;
+	private StringWriter log;
+
+	protected SceneTest()
+	{
+		PlayerLoop.Reset();
+		dataPath = Path.Combine(Path.GetTempPath(), "tour-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataPath);
+		Application.dataPath = dataPath;
+		Application.systemLanguage = SystemLanguage.English;
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Screen.SetResolution(1920, 1080, true, 60);
+		root = new GameObject("Scene");
+		root.SetActive(false);
+		console = Console.Out;
+		log = new StringWriter();
+		Console.SetOut(log);
+	}
+
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		Console.SetOut(console);
+		Directory.Delete(dataPath, true);
+	}
+
+	// What Debug wrote since the last call.
+	protected string TakeLog()
+	{
+		string text = log.ToString();
+		log.GetStringBuilder().Clear();
+		return text;
+	}
+
+	protected T Add<T>(string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = root.transform;
+		return child.GetComponent<T>() ?? child.AddComponent<T>();
+	}
+
+	protected InputBindings Bind(params object[] functionsAndKeys)
+	{
+		if (UnityEngine.Object.FindObjectOfType(typeof(InputHelper)) == null && root.GetComponent<InputHelper>() == null)
+		{
+			root.AddComponent<InputHelper>();
+		}
+		InputBindings bindings = Add<InputBindings>("Bindings");
+		for (int i = 0; i < functionsAndKeys.Length; i += 2)
+		{
+			InputHelper.InputBinding binding = new InputHelper.InputBinding((KeyCode)functionsAndKeys[i + 1]);
+			binding.function = (string)functionsAndKeys[i];
+			bindings.bindings.Add(binding);
+		}
+		return bindings;
+	}
+
+	protected void Start()
+	{
+		root.SetActive(true);
+	}
+
+	protected static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			PlayerLoop.RunFrame(Frame);
+		}
+	}
+
+	protected static void Seconds(float seconds)
+	{
+		Frames((int)Math.Round(seconds / Frame));
+	}
+
+	protected static void Press(params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys)
+		{
+			Input.SetKey(key, true);
+		}
+		PlayerLoop.RunFrame(Frame);
+		foreach (KeyCode key in keys)
+		{
+			Input.SetKey(key, false);
+		}
+	}
+}
