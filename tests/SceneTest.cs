@@ -90,6 +90,11 @@ public abstract class SceneTest : IDisposable
 		Frames((int)Math.Round(seconds / Frame));
 	}
 
+	protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
+	{
+		Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + ", got " + actual);
+	}
+
 	protected static void Press(params KeyCode[] keys)
 	{
 		foreach (KeyCode key in keys)
