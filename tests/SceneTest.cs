@@ -34,7 +34,7 @@ public abstract class SceneTest : IDisposable
 		Console.SetOut(log);
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		PlayerLoop.Reset();
 		Console.SetOut(console);
