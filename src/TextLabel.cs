@@ -74,12 +74,13 @@ public class TextLabel : MonoBehaviour
 
 	private void Awake()
 	{
+		// The text box is needed in edit mode too, where Update shows defaultText on it.
+		ccTextBox = GetComponent<CCText>();
+
 		if (Application.isPlaying)
 		{
 			// assume opacity starts out at 1
 			currentOpacity = 1f;
-			
-			ccTextBox = GetComponent<CCText>();
 			
 			if (ccTextBox!= null)
 			{
@@ -272,8 +273,8 @@ public class TextLabel : MonoBehaviour
 		// if the text ID has changed...
 		if (textID != previousTextID)
 		{
-			// update currentText using textID
-			UpdateUnderlyingText(Singleton<LanguageManager>.Instance.GetTextByID(textID, false));
+			// update currentText using textID, in the label's own language choice
+			OnLanguageChanged(Singleton<LanguageManager>.Instance.GetCurrentLanguageName(alwaysUseDefaultLanguage));
 			previousTextID = textID;
 		}
 	}
