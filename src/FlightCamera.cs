@@ -125,7 +125,7 @@ public class FlightCamera : MonoBehaviour
 			// smoothDeltaTime is used here, so a single slow frame gives a smaller step than raw
 			// deltaTime would.
 			float adjustedMovementSpeed = movementSpeed * Time.smoothDeltaTime;
-			adjustedMovementSpeed *= (InputHelper.IsFunctionPressed("Sprint") ? sprintMultiplier : 1.0f);
+			adjustedMovementSpeed *= (InputHelper.IsFunctionPressed(sprintFunction) ? sprintMultiplier : 1.0f);
 			
 			Quaternion rotationToUse = targetRotation;
 			// A CameraBase's effective rotation takes priority over
@@ -141,9 +141,9 @@ public class FlightCamera : MonoBehaviour
 				rotationToUse = useForwardDirectionFromOtherObject.rotation;
 			}
 			
-			float newPositionZ = InputHelper.GetAnalogValue("MoveForward", "MoveBackward") * adjustedMovementSpeed;
-			float newPositionX = InputHelper.GetAnalogValue("MoveLeft", "MoveRight") * adjustedMovementSpeed;
-			float newPositionY = InputHelper.GetAnalogValue("MoveUp", "MoveDown") * adjustedMovementSpeed * verticalMovementMultiplier;
+			float newPositionZ = InputHelper.GetAnalogValue(moveForwardFunction, moveBackwardFunction) * adjustedMovementSpeed;
+			float newPositionX = InputHelper.GetAnalogValue(moveLeftFunction, moveRightFunction) * adjustedMovementSpeed;
+			float newPositionY = InputHelper.GetAnalogValue(moveUpFunction, moveDownFunction) * adjustedMovementSpeed * verticalMovementMultiplier;
 
 			Vector3 targetVelocity = new Vector3(newPositionX, newPositionY, newPositionZ);
 			

@@ -20,6 +20,10 @@ public class InputTests : SceneTest
 
 	public override void Dispose()
 	{
+		foreach (string function in new string[] { "KeyJump", "KeySave", "SplitFire", "Removable", "PadFire", "PadBoost", "PadSteer", "PadThrust", "PadBrake" })
+		{
+			InputHelper.RemoveBindingsForFunction(function);
+		}
 		InputManager.DetachDevice(pad);
 		InputHelper.supportConsumableKeyStates = false;
 		base.Dispose();
@@ -120,28 +124,28 @@ public class InputTests : SceneTest
 	[Fact]
 	public void AnalogValuesTakeTheStrongestBindingPerSign()
 	{
-		InputHelper.AddInputBinding("Thrust", InputControlType.RightTrigger);
-		InputHelper.AddInputBinding("Thrust", InputControlType.LeftTrigger, InputHelper.InputBindingSignFilter.BothPositiveAndNegative, true);
-		InputHelper.AddInputBinding("Thrust", KeyCode.W);
-		InputHelper.AddInputBinding("Thrust", KeyCode.Q, InputHelper.InputBindingSignFilter.NegativeOnly);
-		InputHelper.AddInputBinding("Thrust", InputControlType.Back, InputControlType.LeftStickY, InputHelper.InputBindingSignFilter.PositiveOnly, true);
-		InputHelper.AddInputBinding("Brake", KeyCode.B, InputHelper.InputBindingSignFilter.BothPositiveAndNegative, true);
+		InputHelper.AddInputBinding("PadThrust", InputControlType.RightTrigger);
+		InputHelper.AddInputBinding("PadThrust", InputControlType.LeftTrigger, InputHelper.InputBindingSignFilter.BothPositiveAndNegative, true);
+		InputHelper.AddInputBinding("PadThrust", KeyCode.W);
+		InputHelper.AddInputBinding("PadThrust", KeyCode.Q, InputHelper.InputBindingSignFilter.NegativeOnly);
+		InputHelper.AddInputBinding("PadThrust", InputControlType.Back, InputControlType.LeftStickY, InputHelper.InputBindingSignFilter.PositiveOnly, true);
+		InputHelper.AddInputBinding("PadBrake", KeyCode.B, InputHelper.InputBindingSignFilter.BothPositiveAndNegative, true);
 		AttachPad();
 		Start();
 		pad.SetValue(InputControlType.RightTrigger, 0.3f);
 		pad.SetValue(InputControlType.LeftTrigger, 0.5f);
 		pad.SetValue(InputControlType.LeftStickY, -0.9f);
 		Frames(1);
-		Assert.Equal(0.3f - 0.5f, InputHelper.GetAnalogValue("Thrust"), 4);
+		Assert.Equal(0.3f - 0.5f, InputHelper.GetAnalogValue("PadThrust"), 4);
 		pad.SetValue(InputControlType.Back, 1f);
 		Input.SetKey(KeyCode.Q, true);
 		Frames(1);
-		Assert.Equal(0.9f - 0.5f, InputHelper.GetAnalogValue("Thrust"), 4);
+		Assert.Equal(0.9f - 0.5f, InputHelper.GetAnalogValue("PadThrust"), 4);
 		Input.SetKey(KeyCode.W, true);
 		Input.SetKey(KeyCode.B, true);
 		Frames(1);
-		Assert.Equal(0.5f, InputHelper.GetAnalogValue("Thrust"), 4);
-		Assert.Equal(-0.5f, InputHelper.GetAnalogValue("Thrust", "Brake"), 4);
+		Assert.Equal(0.5f, InputHelper.GetAnalogValue("PadThrust"), 4);
+		Assert.Equal(-0.5f, InputHelper.GetAnalogValue("PadThrust", "PadBrake"), 4);
 	}
 
 	[Fact]

@@ -66,7 +66,7 @@ namespace Ovr
 		// Host controls: the stand-in headset.
 		public HmdType type = HmdType.DK2;
 		public Sizei resolution = new Sizei { w = 1920, h = 1080 };
-		public FovPort eyeFov = new FovPort { UpTan = 1.2f, DownTan = 1.2f, LeftTan = 1.1f, RightTan = 1.1f };
+		public FovPort eyeFov = new FovPort { UpTan = 1.5f, DownTan = 1.5f, LeftTan = 1.5f, RightTan = 1.5f };
 		public bool positionTracked = true;
 
 		public HmdDesc GetDesc()
