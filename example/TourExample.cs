@@ -84,6 +84,7 @@ public static class TourExample
 		GameObject tools = Child(scene.root, "Tools");
 		tools.AddComponent<ESCToQuit>();
 		tools.AddComponent<ScreenshotCapture>();
+		tools.AddComponent<FramerateManager>();
 
 		scene.root.SetActive(true);
 		return scene;
