@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,7 @@ public abstract class SceneTest : IDisposable
 	protected SceneTest()
 	{
 		PlayerLoop.Reset();
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		dataPath = Path.Combine(Path.GetTempPath(), "tour-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Application.dataPath = dataPath;
