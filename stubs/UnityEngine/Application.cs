@@ -65,14 +65,12 @@ namespace UnityEngine
 		public static int width { get { return resolution.width; } }
 		public static int height { get { return resolution.height; } }
 		public static Resolution currentResolution { get { return resolution; } }
-		public static bool fullScreen { get; set; }
 		public static bool showCursor { get; set; } = true;
 		public static bool lockCursor { get; set; }
 
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			resolution = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate };
-			fullScreen = fullscreen;
 		}
 	}
 

@@ -10,12 +10,7 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSave = 4,
-		NotEditable = 8,
-		HideAndDontSave = 13
+		None = 0
 	}
 
 	public enum Space
@@ -139,10 +134,6 @@ namespace UnityEngine
 		private Transform transformValue;
 
 		public int layer;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name) : this(name, false)
 		{
@@ -357,11 +348,6 @@ namespace UnityEngine
 		public T GetComponent<T>()
 		{
 			return gameObjectValue.GetComponent<T>();
-		}
-
-		public Component GetComponent(Type type)
-		{
-			return gameObjectValue.GetComponent(type);
 		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)

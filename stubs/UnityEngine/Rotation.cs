@@ -34,11 +34,6 @@ namespace UnityEngine
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		}
 
-		public static Quaternion Euler(Vector3 euler)
-		{
-			return Euler(euler.x, euler.y, euler.z);
-		}
-
 		public static Quaternion Inverse(Quaternion q)
 		{
 			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
@@ -72,10 +67,6 @@ namespace UnityEngine
 				}
 				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
 			}
-			set
-			{
-				this = Euler(value);
-			}
 		}
 
 		private static float Wrap(float degrees)
@@ -98,11 +89,6 @@ namespace UnityEngine
 			}
 			Vector3 u = Vector3.Cross(f, r);
 			return FromBasis(r, u, f);
-		}
-
-		public static Quaternion LookRotation(Vector3 forward)
-		{
-			return LookRotation(forward, Vector3.up);
 		}
 
 		internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
@@ -217,8 +203,6 @@ namespace UnityEngine
 				m[row * 4 + column] = value;
 			}
 		}
-
-		public static Matrix4x4 identity { get { return new Matrix4x4(); } }
 
 		public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
 		{
