@@ -60,7 +60,7 @@ public abstract class SceneTest : IDisposable
 
 	protected InputBindings Bind(params object[] functionsAndKeys)
 	{
-		if (UnityEngine.Object.FindObjectOfType(typeof(InputHelper)) == null && root.GetComponent<InputHelper>() == null)
+		if (root.GetComponentsInChildren<InputHelper>(true).Length == 0)
 		{
 			root.AddComponent<InputHelper>();
 		}

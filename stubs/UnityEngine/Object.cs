@@ -58,16 +58,6 @@ namespace UnityEngine
 			return !IsNull(o);
 		}
 
-		public override bool Equals(object other)
-		{
-			return ReferenceEquals(this, other);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().Name + ")";
@@ -302,11 +292,8 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				Component copy = clone.GetComponent(component.GetType());
-				if (copy == null || copy.GetType() != component.GetType())
-				{
-					copy = clone.AddComponent(component.GetType());
-				}
+				// The original's required components come before it, so none is added twice.
+				Component copy = clone.AddComponent(component.GetType());
 				for (Type type = component.GetType(); type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour); type = type.BaseType)
 				{
 					foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))

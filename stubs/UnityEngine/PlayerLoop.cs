@@ -12,7 +12,7 @@ namespace UnityEngine
 		private static List<GameObject> sceneObjects = new List<GameObject>();
 		private static List<Object> pendingDestroys = new List<Object>();
 		private static List<Coroutine> coroutines = new List<Coroutine>();
-		private static Dictionary<string, MethodInfo> messageMethods = new Dictionary<string, MethodInfo>();
+		private static Dictionary<(Type, string), MethodInfo> messageMethods = new Dictionary<(Type, string), MethodInfo>();
 
 		// In edit mode only [ExecuteInEditMode] behaviours get messages and Application.isPlaying is false.
 		public static bool EditMode;
@@ -88,16 +88,9 @@ namespace UnityEngine
 		internal static void Quit()
 		{
 			QuitRequested = true;
-			foreach (GameObject gameObject in SceneObjects())
+			foreach (Behaviour behaviour in Behaviours(each => each.awoken))
 			{
-				foreach (Component component in gameObject.components.ToArray())
-				{
-					Behaviour behaviour = component as Behaviour;
-					if (behaviour != null && behaviour.awoken && !behaviour.destroyed)
-					{
-						Send(behaviour, "OnApplicationQuit");
-					}
-				}
+				Send(behaviour, "OnApplicationQuit");
 			}
 		}
 
@@ -113,13 +106,18 @@ namespace UnityEngine
 
 		private static List<Behaviour> LiveBehaviours()
 		{
+			return Behaviours(each => each.live);
+		}
+
+		private static List<Behaviour> Behaviours(Predicate<Behaviour> keep)
+		{
 			List<Behaviour> result = new List<Behaviour>();
 			foreach (GameObject gameObject in sceneObjects.ToArray())
 			{
 				foreach (Component component in gameObject.components.ToArray())
 				{
 					Behaviour behaviour = component as Behaviour;
-					if (behaviour != null && behaviour.live)
+					if (behaviour != null && !behaviour.destroyed && keep(behaviour))
 					{
 						result.Add(behaviour);
 					}
@@ -347,9 +345,8 @@ namespace UnityEngine
 
 		private static MethodInfo FindMessage(Type type, string message)
 		{
-			string key = type.AssemblyQualifiedName + ":" + message;
 			MethodInfo found;
-			if (!messageMethods.TryGetValue(key, out found))
+			if (!messageMethods.TryGetValue((type, message), out found))
 			{
 				for (Type each = type; found == null && each != typeof(MonoBehaviour) && each != null; each = each.BaseType)
 				{
@@ -362,7 +359,7 @@ namespace UnityEngine
 						}
 					}
 				}
-				messageMethods[key] = found;
+				messageMethods[(type, message)] = found;
 			}
 			return found;
 		}
