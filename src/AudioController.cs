@@ -93,6 +93,8 @@ public class AudioController : Singleton<AudioController>
 			// A stored value of 1 means enabled, so anything else restores as muted; the setters
 			// then write the value back, which keeps the stored key in the same 0/1 form.
 			NarrationIsMuted = (PlayerPrefs.GetInt(narrationEnabledKey, 1) == 1) ? false : true;
+		} else if(!allowNarrationFeature) {
+			narrationVolumeMultiplier = 0;
 		}
 		if(PlayerPrefs.HasKey(musicEnabledKey)) {
 			MusicIsMuted = (PlayerPrefs.GetInt(musicEnabledKey, 1) == 1) ? false : true;

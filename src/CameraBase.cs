@@ -208,7 +208,8 @@ public class CameraBase : MonoBehaviour // stores functionality shared between L
 		return OVRManager.profile.neckHeight;
 	}
 	
-	public void SetNeckHeight(float neckHeight) { // stub; does nothing
+	public void SetNeckHeight(float neckHeight) { // sets neck height on active OVRManager Profile
+		OVRManager.profile.neckHeight = neckHeight;
 	}
 
 	public OVRCameraRig GetRiftCameraController() { // returns reference to OVRCameraRig

@@ -59,10 +59,10 @@ public class FlightCamera : MonoBehaviour
 	{
 		characterController = GetComponent<CharacterController>();
 		// The static toggle is shared by every FlightCamera, so only the first camera to wake sets
-		// it from its inspector value.
+		// it, from the saved setting or else from its inspector value.
 		if (moveWithoutAcceleration == null)
 		{
-			moveWithoutAcceleration = initiallyMoveWithoutAcceleration;
+			moveWithoutAcceleration = PlayerPrefs.HasKey(instantAccelerationPlayerPrefKey) ? PlayerPrefs.GetInt(instantAccelerationPlayerPrefKey) == 1 : initiallyMoveWithoutAcceleration;
 		}
 
 		initialRotation = transform.rotation;

@@ -58,6 +58,10 @@ public class FramerateManager : Singleton<FramerateManager>
 			// Any non-zero stored value counts as shown.
 			showFramerate = PlayerPrefs.GetInt(alwaysShowFPSKey, 0) == 0 ? false : true;
 		}
+		if (PlayerPrefs.HasKey(vsyncEnabledKey))
+		{
+			vsyncEnabled = PlayerPrefs.GetInt(vsyncEnabledKey, 0) == 0 ? false : true;
+		}
 
 		isDX11Mode = true;
 

@@ -170,8 +170,9 @@ public class MusicSource : MonoBehaviour
 		maxVolume = 1.0f;
 		targetVolume = volume;
 		volumeFadeDurationInSeconds = volumeChangeDurationInSeconds;
-		// Clearing wasPlaying lets Update call Play again once volume becomes positive.
-		wasPlaying = false;
+		// Clearing wasPlaying for a stopped source lets Update call Play again once volume becomes
+		// positive; a playing source keeps it, so it still stops or pauses at 0.
+		wasPlaying = audioSource != null && audioSource.isPlaying;
 	}
 	
 	public void FadeIn(float volume, float fadeInDurationInSeconds, MusicSource syncToOtherMusic = null)

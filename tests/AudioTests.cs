@@ -51,6 +51,8 @@ public class AudioTests : SceneTest
 		Assert.Equal(0f, first.targetVolume);
 		Seconds(1);
 		Assert.True(first.IsFadedOut);
+		Assert.False(first.audio.isPlaying);
+		Assert.Equal(0, first.audio.timeSamples);
 		Assert.Same(second, audio.GetCurrentlyPlayingMusicByTrack(0));
 
 		int position = second.TimeSamples;
@@ -141,7 +143,9 @@ public class AudioTests : SceneTest
 		music.pauseWhenMuted = true;
 		Start();
 		Frames(1);
-		music.FadeIn(1f, 0f);
+		audio.PlayMusic(music, 0.5f, 0f);
+		Frames(1);
+		audio.PlayMusic(music, 1f, 0f);
 		Seconds(3);
 		audio.MusicIsMuted = true;
 		Frames(1);
@@ -198,6 +202,20 @@ public class AudioTests : SceneTest
 		Assert.Equal(0.3f, audio.GetVolumeMultiplierByTrack(0));
 		Assert.Equal(1f, audio.GetVolumeMultiplierByTrack(1));
 		Assert.InRange(audio.GetNarrationPlaybackPercentage(), 0.15f, 0.25f);
+	}
+
+	[Fact]
+	public void NarrationIsMutedOnAFirstStartWithTheFeatureOff()
+	{
+		MusicSource narration = Music("Narration", 1);
+		audio.allowNarrationFeature = false;
+		Start();
+		Frames(1);
+		audio.PlayMusic(narration, 1f, 0f);
+		Seconds(1);
+		Assert.True(audio.NarrationIsMuted);
+		Assert.Equal(0f, narration.CurrentVolume);
+		Assert.Equal(1f, audio.GetVolumeMultiplierByTrack(0));
 	}
 
 	[Fact]

@@ -84,6 +84,8 @@ public class CameraTests : SceneTest
 		cameraBase.enabled = true;
 		Assert.Equal(Quaternion.identity, rig.centerEyeAnchor.localRotation);
 		Assert.Equal(0.12f, cameraBase.GetNeckHeight());
+		cameraBase.SetNeckHeight(0.2f);
+		Assert.Equal(0.2f, cameraBase.GetNeckHeight());
 	}
 
 	[Fact]
@@ -153,6 +155,14 @@ public class CameraTests : SceneTest
 		Near(new Vector3(0, 2, 0), cameraBase.transform.position);
 		Application.Quit();
 		Assert.Equal(0, PlayerPrefs.GetInt("instantAcceleration", 1));
+
+		PlayerLoop.Reset();
+		FlightCamera.moveWithoutAcceleration = null;
+		GameObject restarted = new GameObject("Restarted");
+		restarted.SetActive(false);
+		restarted.AddComponent<FlightCamera>().initiallyMoveWithoutAcceleration = true;
+		restarted.SetActive(true);
+		Assert.False(FlightCamera.moveWithoutAcceleration.Value);
 	}
 
 	[Fact]

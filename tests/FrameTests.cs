@@ -89,6 +89,24 @@ public class FrameTests : SceneTest
 	}
 
 	[Fact]
+	public void VsyncToggleIsRestoredAfterARestart()
+	{
+		Bind("ToggleVsync", KeyCode.V);
+		Add<OVRManager>("OVR");
+		Add<FramerateManager>("Framerate");
+		Start();
+		Frames(1);
+		Press(KeyCode.V);
+		Application.Quit();
+		PlayerLoop.Reset();
+		new GameObject("OVR", typeof(OVRManager));
+		FramerateManager restarted = new GameObject("Framerate", typeof(FramerateManager)).GetComponent<FramerateManager>();
+		Frames(1);
+		Assert.True(restarted.vsyncEnabled);
+		Assert.True(OVRHelper.IsVsyncing);
+	}
+
+	[Fact]
 	public void ForceD3D9OnTheCommandLineMeansDX9Mode()
 	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " -force-d3d9");
