@@ -232,12 +232,20 @@ public class TextLabel : MonoBehaviour
 					}
 				}
 				
-				if (textMeshRenderer != null && textMeshRenderer.enabled)
+				// The fade runs on a faded-out label too, so it shows again when the viewer comes
+				// back; a hidden hideable label stays hidden.
+				if (textMeshRenderer != null && (textMeshRenderer.enabled || !isHideableLabel))
 				{
 					if (fadeWithDistance)
 					{
-						// The fade is fixed at full opacity; distance is not used here.
+						// Full opacity within fadeStartDistance of the viewer, none beyond
+						// totalFadeDistance, linear in squared distance between them.
 						float combinedAlpha = 1f;
+						if (CameraBase.activeCameraBase != null)
+						{
+							float sqrDistance = (CameraBase.activeCameraBase.GetEffectivePosition(true) - transform.position).sqrMagnitude;
+							combinedAlpha = Mathf.Clamp01(1f - (sqrDistance - sqrFadeStartDistance) * sqrFadeRangeInverse);
+						}
 
 						UpdateTextOpacity(combinedAlpha);
 					}
@@ -324,6 +332,8 @@ public class TextLabel : MonoBehaviour
 
 
 			}
+
+			transform.localScale = Vector3.Scale(originalLocalScale, labelScaleFactor);
 		}
 	}
 	

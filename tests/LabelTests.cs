@@ -80,6 +80,45 @@ public class LabelTests : SceneTest
 	}
 
 	[Fact]
+	public void DistanceFadeFollowsTheViewerAndShowsTheLabelAgainInRange()
+	{
+		CameraBase viewer = Add<CameraBase>("Viewer");
+		MeshRenderer renderer = Add<CCText>("Label").gameObject.AddComponent<MeshRenderer>();
+		renderer.sharedMaterial = new Material(new Shader("Text", "_Opacity"));
+		renderer.gameObject.AddComponent<TextLabel>().fadeWithDistance = true;
+		Start();
+		float[] distances = { 50f, 110f, 130f, 50f };
+		float[] opacities = { 1f, 1f - 2100f / 4400f, 0f, 1f };
+		for (int i = 0; i < distances.Length; i++)
+		{
+			viewer.transform.position = new Vector3(0, 0, distances[i]);
+			Frames(1);
+			Assert.Equal(opacities[i] > 0f, renderer.enabled);
+			if (renderer.enabled)
+			{
+				Assert.Equal(opacities[i], renderer.material.GetFloat("_Opacity"), 4);
+			}
+		}
+	}
+
+	[Fact]
+	public void LabelsScaleTheirOriginalScaleByTheLanguagesFactor()
+	{
+		Language english = LanguageTests.Lang("English", "!1\nHello\n");
+		Language portuguese = LanguageTests.Lang("Portuguese", "!1\nOlá\n");
+		portuguese.labelScaleFactor = new Vector3(2, 2, 2);
+		Add<LanguageManager>("LanguageManager").supportedLanguages = new Language[] { english, portuguese };
+		TextLabel label = Label("Label", 1);
+		label.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+		Start();
+		Frames(1);
+		Press(KeyCode.Alpha5);
+		Assert.Equal(Vector3.one, label.transform.localScale);
+		Press(KeyCode.Alpha1);
+		Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), label.transform.localScale);
+	}
+
+	[Fact]
 	public void InEditModeTheLabelShowsItsDefaultText()
 	{
 		PlayerLoop.EditMode = true;
