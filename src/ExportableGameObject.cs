@@ -59,10 +59,17 @@ public class ExportableGameObject : MonoBehaviour
 
 	void Update()
 	{
-		// With these fixed starting values, the distance check always passes and the look check
-		// fails. The hotkey only works when requireLookAtForExport is off.
+		// Without an active CameraBase or a lookTarget, the distance check passes and the look
+		// check fails, so the hotkey then only works when requireLookAtForExport is off.
 		float distanceToLookTarget = minimumDistanceForExport;
 		bool lookTargetCatchesGaze = false;
+		if ( ( CameraBase.activeCameraBase != null ) && ( lookTarget != null ) )
+		{
+			Vector3 viewerPosition = CameraBase.activeCameraBase.GetEffectivePosition();
+			distanceToLookTarget = Vector3.Distance( viewerPosition, lookTarget.transform.position );
+			RaycastHit hit;
+			lookTargetCatchesGaze = lookTarget.Raycast( new Ray( viewerPosition, CameraBase.activeCameraBase.GetEffectiveForwardVectorInWorldSpace() ), out hit, minimumDistanceForExport );
+		}
 
 		if ( exportNow ||
 			 ( ( distanceToLookTarget <= minimumDistanceForExport ) &&
@@ -210,13 +217,19 @@ public class ExportableGameObject : MonoBehaviour
 			int[] triangles = m.GetTriangles( material );
 			for( int i = 0; i < triangles.Length; i += 3 )
 			{
-				// OBJ indices start at 1 and are counted across the whole file, so the running
-				// per-mesh offsets are added. The first two corners are written in swapped order
-				// to undo the winding flip caused by the negated X.
-				sb.Append( string.Format( "f {1}/{1}/{1} {0}/{0}/{0} {2}/{2}/{2}\n",
+				// OBJ indices start at 1 and are counted across the whole file, so each corner's
+				// v, vt and vn take the running offset of their own list. The first two corners
+				// are written in swapped order to undo the winding flip caused by the negated X.
+				sb.Append( string.Format( "f {1}/{4}/{7} {0}/{3}/{6} {2}/{5}/{8}\n",
 					triangles[ i ] + 1 + vertexOffset,
+					triangles[ i + 1 ] + 1 + vertexOffset,
+					triangles[ i + 2 ] + 1 + vertexOffset,
+					triangles[ i ] + 1 + uvOffset,
+					triangles[ i + 1 ] + 1 + uvOffset,
+					triangles[ i + 2 ] + 1 + uvOffset,
+					triangles[ i ] + 1 + normalOffset,
 					triangles[ i + 1 ] + 1 + normalOffset,
-					triangles[ i + 2 ] + 1 + uvOffset ) );
+					triangles[ i + 2 ] + 1 + normalOffset ) );
 			}
 		}
 		

@@ -137,6 +137,52 @@ public class MeshToolTests : SceneTest
 	}
 
 	[Fact]
+	public void ExportIndexesEachCornersPositionUVAndNormalInItsOwnList()
+	{
+		ExportableGameObject exporter = Add<ExportableGameObject>("Parts");
+		Material plain = new Material((Shader)null);
+		Mesh quad = new Mesh();
+		quad.vertices = new Vector3[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one };
+		quad.triangles = new int[] { 0, 1, 2, 2, 1, 3 };
+		quad.normals = new Vector3[4];
+		quad.uv = new Vector2[4];
+		Mesh triangle = MakeMesh(Vector3.zero, Vector3.right, Vector3.up);
+		triangle.normals = new Vector3[3];
+		triangle.uv = new Vector2[3];
+		Part("Quad", exporter.transform, quad, plain);
+		Part("Bare", exporter.transform, MakeMesh(Vector3.zero, Vector3.right, Vector3.up), plain);
+		Part("Triangle", exporter.transform, triangle, plain);
+		exporter.exportNow = true;
+		Start();
+		Frames(1);
+		string obj = File.ReadAllText(Path.Combine(dataPath, "Exported", "Parts.obj"));
+		Assert.Contains("f 2/2/2 1/1/1 3/3/3\n", obj);
+		Assert.EndsWith("f 9/6/6 8/5/5 10/7/7\n", obj);
+	}
+
+	[Fact]
+	public void TheHotkeyExportsOnlyWhenTheViewerLooksAtTheTargetFromNearby()
+	{
+		PlayerLoop.EditMode = false;
+		CameraBase viewer = Add<CameraBase>("Viewer");
+		ExportableGameObject exporter = Add<ExportableGameObject>("Target");
+		exporter.lookTarget = exporter.gameObject.AddComponent<BoxCollider>();
+		Part("Body", exporter.transform, MakeMesh(Vector3.zero, Vector3.right, Vector3.up), new Material((Shader)null));
+		Start();
+		string file = Path.Combine(dataPath, "Exported", "Target.obj");
+		Vector3[] positions = { new Vector3(0, 0, -5), new Vector3(0, 0, -15), new Vector3(0, 0, -5) };
+		float[] headings = { 180f, 0f, 0f };
+		for (int i = 0; i < positions.Length; i++)
+		{
+			viewer.transform.position = positions[i];
+			viewer.transform.rotation = Quaternion.Euler(0, headings[i], 0);
+			Press(KeyCode.Backspace);
+			Frames(1);
+			Assert.Equal(i == 2, File.Exists(file));
+		}
+	}
+
+	[Fact]
 	public void TorchLightsAreRebuiltAtTheAverageOfEachThirtyIndices()
 	{
 		MakeMinecraftTorchLights maker = Add<MakeMinecraftTorchLights>("Level");

@@ -1,5 +1,6 @@
 // Stand-in for part of Unity's physics, which is not rebuilt: sphere, box and capsule overlap tests for
-// Physics.OverlapSphere, and a CharacterController that moves without colliding.
+// Physics.OverlapSphere, rays cast at sphere and box colliders, and a CharacterController that moves
+// without colliding.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +12,23 @@ namespace UnityEngine
 		CollidedBelow = 4
 	}
 
+	public struct Ray
+	{
+		public Vector3 origin;
+		public Vector3 direction;
+
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			this.origin = origin;
+			this.direction = direction.normalized;
+		}
+	}
+
+	// What the ray hit; no caller reads its details.
+	public struct RaycastHit
+	{
+	}
+
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
@@ -18,6 +36,18 @@ namespace UnityEngine
 		internal virtual bool Touches(Vector3 point, float radius)
 		{
 			return false;
+		}
+
+		// Distance along the ray to where it enters the collider; infinity where it misses or starts inside.
+		internal virtual float EntryDistance(Ray ray)
+		{
+			return Mathf.Infinity;
+		}
+
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = new RaycastHit();
+			return EntryDistance(ray) <= maxDistance;
 		}
 
 		internal static float MaxScale(Transform transform)
@@ -36,6 +66,16 @@ namespace UnityEngine
 		{
 			return Vector3.Distance(transform.TransformPoint(center), point) <= sphereRadius + radius * MaxScale(transform);
 		}
+
+		internal override float EntryDistance(Ray ray)
+		{
+			float worldRadius = radius * MaxScale(transform);
+			Vector3 fromCenter = ray.origin - transform.TransformPoint(center);
+			float along = Vector3.Dot(fromCenter, ray.direction);
+			float discriminant = along * along - (fromCenter.sqrMagnitude - worldRadius * worldRadius);
+			float distance = discriminant < 0f ? -1f : -along - (float)Math.Sqrt(discriminant);
+			return distance >= 0f ? distance : Mathf.Infinity;
+		}
 	}
 
 	public class BoxCollider : Collider
@@ -52,6 +92,35 @@ namespace UnityEngine
 				Mathf.Clamp(local.y, center.y - half.y, center.y + half.y),
 				Mathf.Clamp(local.z, center.z - half.z, center.z + half.z));
 			return Vector3.Distance(transform.TransformPoint(closest), point) <= sphereRadius;
+		}
+
+		// The slabs are crossed in the box's local space, where the ray's parameter stays the world distance.
+		internal override float EntryDistance(Ray ray)
+		{
+			Vector3 origin = transform.InverseTransformPoint(ray.origin);
+			Vector3 step = transform.InverseTransformPoint(ray.origin + ray.direction) - origin;
+			float[] from = { origin.x, origin.y, origin.z };
+			float[] per = { step.x, step.y, step.z };
+			float[] low = { center.x - size.x * 0.5f, center.y - size.y * 0.5f, center.z - size.z * 0.5f };
+			float[] high = { center.x + size.x * 0.5f, center.y + size.y * 0.5f, center.z + size.z * 0.5f };
+			float enter = float.NegativeInfinity;
+			float exit = float.PositiveInfinity;
+			for (int axis = 0; axis < 3; axis++)
+			{
+				if (per[axis] == 0f)
+				{
+					if (from[axis] < low[axis] || from[axis] > high[axis])
+					{
+						return Mathf.Infinity;
+					}
+					continue;
+				}
+				float first = (low[axis] - from[axis]) / per[axis];
+				float second = (high[axis] - from[axis]) / per[axis];
+				enter = Math.Max(enter, Math.Min(first, second));
+				exit = Math.Min(exit, Math.Max(first, second));
+			}
+			return enter >= 0f && enter <= exit ? enter : Mathf.Infinity;
 		}
 	}
 
