@@ -423,7 +423,7 @@ public class DK2SettingsManager : Singleton<DK2SettingsManager>
 						// A layer index becomes a single bit so it can be tested against the
 						// LayerMask.
 						int objectLayerMask = 1 << collidingObjects[j].gameObject.layer;
-						if ( ( objectLayerMask & layersToCheck.value ) > 0 )
+						if ( ( objectLayerMask & layersToCheck.value ) != 0 )
 						{
 							collided = true;
 							break;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;	// For lists
 using System.IO;					// For file writing stuff
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// Because of ExecuteInEditMode, setting exportNow in the inspector exports without entering Play
@@ -168,8 +169,9 @@ public class ExportableGameObject : MonoBehaviour
 		{
 			Vector3 v = mf.transform.TransformPoint( vert );
 			// X is negated to turn Unity's left-handed space into OBJ's right-handed space, and
-			// vertices are written in world space.
-			sb.Append( string.Format( "v {0} {1} {2}\n", -v.x, v.y, v.z ) );
+			// vertices are written in world space. Numbers use the invariant culture, as OBJ
+			// readers expect a point as the decimal separator.
+			sb.Append( string.Format( CultureInfo.InvariantCulture, "v {0} {1} {2}\n", -v.x, v.y, v.z ) );
 		}
 		
 		sb.Append( "\n" );
@@ -177,14 +179,14 @@ public class ExportableGameObject : MonoBehaviour
 		foreach( Vector3 norm in m.normals )
 		{
 			Vector3 v = mf.transform.TransformDirection( norm );
-			sb.Append( string.Format("vn {0} {1} {2}\n", -v.x, v.y, v.z ) );
+			sb.Append( string.Format( CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", -v.x, v.y, v.z ) );
 		}
 
         sb.Append("\n");
 
 		foreach( Vector3 v in m.uv )
 		{
-			sb.Append( string.Format( "vt {0} {1}\n", v.x, v.y ) );
+			sb.Append( string.Format( CultureInfo.InvariantCulture, "vt {0} {1}\n", v.x, v.y ) );
 		}
 
 		// Assumes each submesh has a matching entry in sharedMaterials.
@@ -244,8 +246,8 @@ public class ExportableGameObject : MonoBehaviour
 
 	Texture2D ConvertToTexture2D( Texture texture )
 	{
-		// The cast throws for textures that are not Texture2D, such as render textures.
-		Texture2D tex = ( Texture2D )texture;
+		// Textures that are not Texture2D, such as render textures, give null and get no map line.
+		Texture2D tex = texture as Texture2D;
 
 		return ( tex );
 	}

@@ -116,7 +116,7 @@ public class FlightCamera : MonoBehaviour
 			// residual differences every frame.
 			if (!Approximately(localRotation, targetRotation))
 			{
-				transform.rotation = Quaternion.Slerp(localRotation, targetRotation, moveWithoutAcceleration == true ? 0.5f : mouselookSmoothingFactor);
+				transform.rotation = useLookSmoothing ? Quaternion.Slerp(localRotation, targetRotation, moveWithoutAcceleration == true ? 0.5f : mouselookSmoothingFactor) : targetRotation;
 			}
 		}
 
@@ -241,9 +241,10 @@ public class FlightCamera : MonoBehaviour
 		targetRotation = newTargetRotation;
 		if (immediatelyGoToTarget)
 		{
-			// Only the yaw of the new rotation is kept in the accumulators and pitch is cleared,
-			// so the next look input builds on the new heading.
-			rotationX = targetRotation.eulerAngles.y;
+			// Only the yaw of the new rotation, measured from the initial rotation that LateUpdate
+			// composes it with, is kept in the accumulators and pitch is cleared, so the next look
+			// input builds on the new heading.
+			rotationX = (Quaternion.Inverse(initialRotation) * targetRotation).eulerAngles.y;
 			rotationY = 0.0f;
 			transform.rotation = targetRotation;
 		}

@@ -26,9 +26,13 @@ public class GameObjectTweenManager : Singleton<GameObjectTweenManager>
 		initialLocalRotationsByGameObjectName = new Dictionary<string, Quaternion>();
 		initialLocalScaleByGameObjectName = new Dictionary<string, Vector3>();
 		
-		// The subscription is to a static event and is never removed here, so this object stays
-		// referenced by the event.
+		// The subscription is to a static event, and OnDestroy removes it.
 		GameObjectTween.TweenTriggerEvent += new GameObjectTween.TweenTriggerHandler(OnTweenTrigger);
+	}
+
+	private void OnDestroy()
+	{
+		GameObjectTween.TweenTriggerEvent -= new GameObjectTween.TweenTriggerHandler(OnTweenTrigger);
 	}
 
 	/// <summary>

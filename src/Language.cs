@@ -257,13 +257,16 @@ public class Language : ScriptableObject {
 						}
 
 						// then read in the id for the next pair and continue reading in values from there
-						string textIDString = inputLine.Substring(1, inputLine.Length - 1).Trim();
+						// as in the main text, anything after the ID on the header line is ignored
+						string textIDString = inputLine.Substring(1, inputLine.Length - 1).Trim().Split(' ')[0];
 						if (!int.TryParse(textIDString, out textID)) {
 							Debug.Log("Unable to read text ID from '" + inputLine);
 						}
 					} else {
-						// reformat \n characters as needed while reading in
-						textValue += inputLine.Trim() + "\n";
+						if (textID > 0) {
+							// reformat \n characters as needed while reading in
+							textValue += inputLine.Trim() + "\n";
+						}
 					}
 				}
 

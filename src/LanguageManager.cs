@@ -103,9 +103,12 @@ public class LanguageManager : Singleton<LanguageManager>
 				// The descriptor is "version|sizeKB". For example, "7|350" with a stored version
 				// of 5 reports a 350 KB update to version 7.
 				string[] tokens = updateInfo.Split('|');
+				// Only a newer version replaces the stored one as the version to fetch.
 				if ( tokens.Length >= 2 ) {
-					if ( int.TryParse ( tokens[ 0 ], out latestVersion ) ) {
-						if ( latestVersion > currentVersion ) {
+					int reportedVersion;
+					if ( int.TryParse ( tokens[ 0 ], out reportedVersion ) ) {
+						if ( reportedVersion > currentVersion ) {
+							latestVersion = reportedVersion;
 							if ( int.TryParse ( tokens[ 1 ], out updateSizeInKB ) ) {
 								Debug.Log ( "Language bundle update pending (" + updateSizeInKB + "KB)" );
 							}

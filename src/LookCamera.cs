@@ -84,8 +84,8 @@ public class LookCamera : MonoBehaviour {
 			Quaternion currentRotation = transform.localRotation;
 			if (!Approximately(currentRotation, targetRotation)) {
                 // A fixed fraction per frame: at 0.1, each frame closes 10% of the remaining
-                // angle, so the smoothing depends on frame rate.
-                transform.localRotation = Quaternion.Slerp(currentRotation, targetRotation, mouselookSmoothingFactor);
+                // angle, so the smoothing depends on frame rate. Without smoothing it snaps.
+                transform.localRotation = useLookSmoothing ? Quaternion.Slerp(currentRotation, targetRotation, mouselookSmoothingFactor) : targetRotation;
             }
 		}
 	}

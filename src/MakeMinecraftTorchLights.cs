@@ -86,14 +86,13 @@ public class MakeMinecraftTorchLights : MonoBehaviour
 								averageVertex += vertices[indices[i + n]];
 							}
 							averageVertex = averageVertex / numVerticesPerPlane;
-							Vector3 planeWorldPos = averageVertex;
+							// The average is in the torch mesh's local space, so it is turned into a
+							// world position for the light under TorchLights.
+							Vector3 planeWorldPos = meshFilter.transform.TransformPoint(averageVertex);
 							
 							GameObject lightGO = new GameObject("TorchLight_" + (i / numVerticesPerPlane).ToString(), typeof(Light));
 							lightGO.transform.parent = lightParent.transform;
-							// The average is in the torch mesh's local space but is set as a local
-							// position under TorchLights, so it lands right only when both share
-							// the same transform.
-							lightGO.transform.localPosition = planeWorldPos;
+							lightGO.transform.position = planeWorldPos;
 							lightGO.transform.localRotation = Quaternion.identity;
 							lightGO.transform.localScale = Vector3.one;
 							

@@ -37,11 +37,12 @@ public class MeshCropper : MonoBehaviour
 				cropPlanes.Add(thisPlane);
 			}
 			
-			// Includes inactive children, and also any _CropA/_CropB pieces from a previous run.
+			// Includes inactive children, and also any _CropA/_CropB pieces from a previous run. A
+			// mesh whose renderer an earlier run hid has been split already and is skipped.
 			MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>(true);
 			foreach(MeshFilter meshFilter in meshFilters)
 			{
-				if(meshFilter.sharedMesh != null && meshFilter.sharedMesh.triangles.Length > 0)
+				if(meshFilter.sharedMesh != null && meshFilter.sharedMesh.triangles.Length > 0 && (meshFilter.renderer == null || meshFilter.renderer.enabled))
 				{
 					Mesh mesh = meshFilter.sharedMesh;
 					Vector3[] vertices = mesh.vertices;
@@ -58,6 +59,7 @@ public class MeshCropper : MonoBehaviour
 					List<Vector3>[] normList = new List<Vector3>[ 2 ] { new List<Vector3>(), new List<Vector3>() };
 					List<Vector4>[] tanList = new List<Vector4>[ 2 ] { new List<Vector4>(), new List<Vector4>() };
 					List<Color32>[] colorList = new List<Color32>[ 2 ] { new List<Color32>(), new List<Color32>() };
+					Dictionary<int, int>[] newIndexBySourceIndex = new Dictionary<int, int>[ 2 ] { new Dictionary<int, int>(), new Dictionary<int, int>() };
 					
 					for(int t = 0; t < indices.Length; t += 3)
 					{
@@ -103,46 +105,37 @@ public class MeshCropper : MonoBehaviour
 								isPositiveSideOfPlanesInt = isPositiveSideOfPlanes ? 1 : 0;
 							}
 							
-							// Vertices are not shared: each triangle appends three fresh vertices,
-							// so the new indices are Count, Count+1 and Count+2 taken before the
-							// adds.
-							indexList[isPositiveSideOfPlanesInt].Add(vertList[isPositiveSideOfPlanesInt].Count);
-							indexList[isPositiveSideOfPlanesInt].Add(vertList[isPositiveSideOfPlanesInt].Count + 1);
-							indexList[isPositiveSideOfPlanesInt].Add(vertList[isPositiveSideOfPlanesInt].Count + 2);
-							
-							vertList[isPositiveSideOfPlanesInt].Add(vertex0);
-							vertList[isPositiveSideOfPlanesInt].Add(vertex1);
-							vertList[isPositiveSideOfPlanesInt].Add(vertex2);
-							
-							// Attribute lists only get entries when the source array covers all
-							// three indices, so a missing channel stays empty rather than
-							// misaligned.
-							if(vertexIndex0 < uvs.Length && vertexIndex1 < uvs.Length && vertexIndex2 < uvs.Length)
+							// Each source vertex is added once per side and shared by that side's
+							// triangles, so a side never holds more vertices than the source mesh
+							// and stays within the 16-bit index limit. An attribute list only gets
+							// entries when the source array covers the vertex, so a missing
+							// channel stays empty rather than misaligned.
+							foreach(int vertexIndex in new int[] { vertexIndex0, vertexIndex1, vertexIndex2 })
 							{
-								uvList[isPositiveSideOfPlanesInt].Add(uvs[vertexIndex0]);
-								uvList[isPositiveSideOfPlanesInt].Add(uvs[vertexIndex1]);
-								uvList[isPositiveSideOfPlanesInt].Add(uvs[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < normals.Length && vertexIndex1 < normals.Length && vertexIndex2 < normals.Length)
-							{
-								normList[isPositiveSideOfPlanesInt].Add(normals[vertexIndex0]);
-								normList[isPositiveSideOfPlanesInt].Add(normals[vertexIndex1]);
-								normList[isPositiveSideOfPlanesInt].Add(normals[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < tangents.Length && vertexIndex1 < tangents.Length && vertexIndex2 < tangents.Length)
-							{
-								tanList[isPositiveSideOfPlanesInt].Add(tangents[vertexIndex0]);
-								tanList[isPositiveSideOfPlanesInt].Add(tangents[vertexIndex1]);
-								tanList[isPositiveSideOfPlanesInt].Add(tangents[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < colors.Length && vertexIndex1 < colors.Length && vertexIndex2 < colors.Length)
-							{
-								colorList[isPositiveSideOfPlanesInt].Add(colors[vertexIndex0]);
-								colorList[isPositiveSideOfPlanesInt].Add(colors[vertexIndex1]);
-								colorList[isPositiveSideOfPlanesInt].Add(colors[vertexIndex2]);
+								int newIndex;
+								if(!newIndexBySourceIndex[isPositiveSideOfPlanesInt].TryGetValue(vertexIndex, out newIndex))
+								{
+									newIndex = vertList[isPositiveSideOfPlanesInt].Count;
+									newIndexBySourceIndex[isPositiveSideOfPlanesInt].Add(vertexIndex, newIndex);
+									vertList[isPositiveSideOfPlanesInt].Add(vertices[vertexIndex]);
+									if(vertexIndex < uvs.Length)
+									{
+										uvList[isPositiveSideOfPlanesInt].Add(uvs[vertexIndex]);
+									}
+									if(vertexIndex < normals.Length)
+									{
+										normList[isPositiveSideOfPlanesInt].Add(normals[vertexIndex]);
+									}
+									if(vertexIndex < tangents.Length)
+									{
+										tanList[isPositiveSideOfPlanesInt].Add(tangents[vertexIndex]);
+									}
+									if(vertexIndex < colors.Length)
+									{
+										colorList[isPositiveSideOfPlanesInt].Add(colors[vertexIndex]);
+									}
+								}
+								indexList[isPositiveSideOfPlanesInt].Add(newIndex);
 							}
 						}
 					}

@@ -28,11 +28,12 @@ public class MeshSlicer : MonoBehaviour
 											slicePlaneObject.transform.localToWorldMatrix.MultiplyPoint(slicePlaneObject.sharedMesh.vertices[2]));
 			
 			// Includes inactive children and any pieces from earlier slices, which can be sliced
-			// again.
+			// again. A mesh whose renderer an earlier slice hid has been split already and is
+			// skipped.
 			MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>(true);
 			foreach(MeshFilter meshFilter in meshFilters)
 			{
-				if(meshFilter.sharedMesh != null && meshFilter.sharedMesh.triangles.Length > 0)
+				if(meshFilter.sharedMesh != null && meshFilter.sharedMesh.triangles.Length > 0 && (meshFilter.renderer == null || meshFilter.renderer.enabled))
 				{
 					Mesh mesh = meshFilter.sharedMesh;
 					Vector3[] vertices = mesh.vertices;
@@ -49,6 +50,7 @@ public class MeshSlicer : MonoBehaviour
 					List<Vector3>[] normList = new List<Vector3>[ 2 ] { new List<Vector3>(), new List<Vector3>() };
 					List<Vector4>[] tanList = new List<Vector4>[ 2 ] { new List<Vector4>(), new List<Vector4>() };
 					List<Color32>[] colorList = new List<Color32>[ 2 ] { new List<Color32>(), new List<Color32>() };
+					Dictionary<int, int>[] newIndexBySourceIndex = new Dictionary<int, int>[ 2 ] { new Dictionary<int, int>(), new Dictionary<int, int>() };
 					
 					for(int t = 0; t < indices.Length; t += 3)
 					{
@@ -77,44 +79,37 @@ public class MeshSlicer : MonoBehaviour
 							// Positive side goes to A (index 0), the other side to B (index 1).
 							int isPositiveSideOfPlane = slicedPlane.GetSide(trianglePosWorld) ? 0 : 1;
 							
-							// Vertices are duplicated per triangle, so indices are the list Count
-							// before the three vertex adds, plus 0, 1 and 2.
-							indexList[isPositiveSideOfPlane].Add(vertList[isPositiveSideOfPlane].Count);
-							indexList[isPositiveSideOfPlane].Add(vertList[isPositiveSideOfPlane].Count + 1);
-							indexList[isPositiveSideOfPlane].Add(vertList[isPositiveSideOfPlane].Count + 2);
-							
-							vertList[isPositiveSideOfPlane].Add(vertex0);
-							vertList[isPositiveSideOfPlane].Add(vertex1);
-							vertList[isPositiveSideOfPlane].Add(vertex2);
-							
-							// Attributes are copied only when the source channel covers all three
-							// indices, keeping each list empty or the same length as the vertices.
-							if(vertexIndex0 < uvs.Length && vertexIndex1 < uvs.Length && vertexIndex2 < uvs.Length)
+							// Each source vertex is added once per side and shared by that side's
+							// triangles, so a side never holds more vertices than the source mesh
+							// and stays within the 16-bit index limit. Attributes are copied only
+							// when the source channel covers the vertex, keeping each list empty or
+							// the same length as the vertices.
+							foreach(int vertexIndex in new int[] { vertexIndex0, vertexIndex1, vertexIndex2 })
 							{
-								uvList[isPositiveSideOfPlane].Add(uvs[vertexIndex0]);
-								uvList[isPositiveSideOfPlane].Add(uvs[vertexIndex1]);
-								uvList[isPositiveSideOfPlane].Add(uvs[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < normals.Length && vertexIndex1 < normals.Length && vertexIndex2 < normals.Length)
-							{
-								normList[isPositiveSideOfPlane].Add(normals[vertexIndex0]);
-								normList[isPositiveSideOfPlane].Add(normals[vertexIndex1]);
-								normList[isPositiveSideOfPlane].Add(normals[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < tangents.Length && vertexIndex1 < tangents.Length && vertexIndex2 < tangents.Length)
-							{
-								tanList[isPositiveSideOfPlane].Add(tangents[vertexIndex0]);
-								tanList[isPositiveSideOfPlane].Add(tangents[vertexIndex1]);
-								tanList[isPositiveSideOfPlane].Add(tangents[vertexIndex2]);
-							}
-							
-							if(vertexIndex0 < colors.Length && vertexIndex1 < colors.Length && vertexIndex2 < colors.Length)
-							{
-								colorList[isPositiveSideOfPlane].Add(colors[vertexIndex0]);
-								colorList[isPositiveSideOfPlane].Add(colors[vertexIndex1]);
-								colorList[isPositiveSideOfPlane].Add(colors[vertexIndex2]);
+								int newIndex;
+								if(!newIndexBySourceIndex[isPositiveSideOfPlane].TryGetValue(vertexIndex, out newIndex))
+								{
+									newIndex = vertList[isPositiveSideOfPlane].Count;
+									newIndexBySourceIndex[isPositiveSideOfPlane].Add(vertexIndex, newIndex);
+									vertList[isPositiveSideOfPlane].Add(vertices[vertexIndex]);
+									if(vertexIndex < uvs.Length)
+									{
+										uvList[isPositiveSideOfPlane].Add(uvs[vertexIndex]);
+									}
+									if(vertexIndex < normals.Length)
+									{
+										normList[isPositiveSideOfPlane].Add(normals[vertexIndex]);
+									}
+									if(vertexIndex < tangents.Length)
+									{
+										tanList[isPositiveSideOfPlane].Add(tangents[vertexIndex]);
+									}
+									if(vertexIndex < colors.Length)
+									{
+										colorList[isPositiveSideOfPlane].Add(colors[vertexIndex]);
+									}
+								}
+								indexList[isPositiveSideOfPlane].Add(newIndex);
 							}
 						}
 					}

@@ -196,6 +196,8 @@ public class MusicSource : MonoBehaviour
 			audioSource.Play();
 		}
 		
-		wasPlaying = true;
+		// A clip that is still loading is not playing yet, so wasPlaying stays clear and Update
+		// starts it once it is ready.
+		wasPlaying = audioSource.isPlaying;
 	}
 }

@@ -215,9 +215,8 @@ public static class OVRHelper
 	/// bit to enable and sets it to disable.
 	/// </summary>
 	public static bool IsVsyncing {
-		// The guard checks display, but the caps are read from capiHmd.
 		get {
-			if (OVRManager.display != null) {
+			if (OVRManager.capiHmd != null) {
 				uint currentCaps = OVRManager.capiHmd.GetEnabledCaps();
 				return ((currentCaps & (uint)Ovr.HmdCaps.NoVSync) == 0);
 			}
@@ -225,7 +224,7 @@ public static class OVRHelper
 			return false;
 		}
 		set {
-			if (OVRManager.display != null) {
+			if (OVRManager.capiHmd != null) {
 				var hmdCaps = OVRManager.capiHmd.GetEnabledCaps();
 				if (value) {
 					hmdCaps = hmdCaps & ~(uint)Ovr.HmdCaps.NoVSync; // disable

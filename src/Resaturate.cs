@@ -30,16 +30,21 @@ public class Resaturate : MonoBehaviour
 			// Rate per second is maxSaturation / duration: with 1 over 5 s, saturation rises 0.2
 			// each second.
 			float satDelta = Time.deltaTime * (maxSaturation/resaturationDurationInSeconds);
+			bool allAtMaxSaturation = true;
 			foreach (var colorCorrectionCurve in colorCorrectionCurves)
 			{
 				colorCorrectionCurve.saturation = Mathf.Clamp(colorCorrectionCurve.saturation+satDelta, 0f, maxSaturation);
 
-				if (colorCorrectionCurve.saturation >= maxSaturation)
+				if (colorCorrectionCurve.saturation < maxSaturation)
 				{
-					// The component disables itself as soon as any one curve reaches the maximum,
-					// even if others are still lower.
-					this.enabled = false;
+					allAtMaxSaturation = false;
 				}
+			}
+
+			// The component disables itself once every curve has reached the maximum.
+			if (allAtMaxSaturation)
+			{
+				this.enabled = false;
 			}
 		}
 	}

@@ -164,6 +164,11 @@ public class TextLabel : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		LanguageManager.LanguageUpdatedEvent -= OnLanguageChanged;
+	}
+
 	private void OnEnable()
 	{
 		EnableText(true);

@@ -99,12 +99,17 @@ public class TourController : Singleton<TourController>
 			 SetStartingUp();
 			 }
 		 
-		 // The handlers are subscribed to static events and never removed, so a destroyed
-		 // controller would still be referenced.
+		 // The handlers are subscribed to static events, and OnDestroy removes them.
 		 TourStop.ArrivalEvent += OnTourStopArrival;
 		 TourStop.DepartureEvent += OnTourStopDeparture;
 		 TourPath.BeginTravelEvent += OnTourPathBeginTravel;
 		 TourPath.EndTravelEvent += OnTourPathEndTravel;}
+
+	void OnDestroy()
+		{TourStop.ArrivalEvent -= OnTourStopArrival;
+		 TourStop.DepartureEvent -= OnTourStopDeparture;
+		 TourPath.BeginTravelEvent -= OnTourPathBeginTravel;
+		 TourPath.EndTravelEvent -= OnTourPathEndTravel;}
 	
 	// --------------------
 
@@ -163,14 +168,14 @@ public class TourController : Singleton<TourController>
 				 if (processButtonWasPressed)
 					{if ((currentStop != null) && (currentPath == null))
 						{TourPath chosenPath = currentStop.GetPathByRouteID(currentRouteID);
+						 // The stop is left only when an enabled path matches the current route;
+						 // otherwise the tour stays at the stop.
 						 if (chosenPath != null)
 							{currentPath = chosenPath;
-						 	 currentPath.BeginTravel(playerObject, proceedPathTotalTravelTime);}
+						 	 currentPath.BeginTravel(playerObject, proceedPathTotalTravelTime);
 						 
-						 // The stop is left even when no enabled path matches the current route.
-						 // In that case the tour stays with neither stop nor path until reset.
-						 currentStop.Departed();
-						 currentStop = null;}
+							 currentStop.Departed();
+							 currentStop = null;}}
 					 else if ((currentPath != null) && proceedPathTotalTravelTime.HasValue)
 						{currentPath.SetTotalTravelTime(proceedPathTotalTravelTime.Value);}}}}}
 	

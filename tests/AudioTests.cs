@@ -137,6 +137,21 @@ public class AudioTests : SceneTest
 	}
 
 	[Fact]
+	public void MusicFadedInWhileItsClipLoadsStartsOnceItIsReady()
+	{
+		MusicSource music = Music("Music");
+		music.audio.clip.isReadyToPlay = false;
+		Start();
+		Frames(1);
+		audio.PlayMusic(music, 1f, 0f);
+		Frames(2);
+		Assert.False(music.audio.isPlaying);
+		music.audio.clip.isReadyToPlay = true;
+		Frames(1);
+		Assert.True(music.IsPlaying);
+	}
+
+	[Fact]
 	public void MutedMusicPausesAndResumesTwoSecondsBack()
 	{
 		MusicSource music = Music("Music");

@@ -145,6 +145,9 @@ public class CameraTests : SceneTest
 		Input.SetKey(KeyCode.E, false);
 		Seconds(1);
 		Near(new Vector3(3, 1.6f, 0), cameraBase.transform.position, 0.05f);
+		flight.SetTargetRotation(Quaternion.Euler(0, 180, 0), true);
+		Frames(1);
+		Assert.Equal(180f, cameraBase.transform.eulerAngles.y, 1);
 
 		flight.SetTargetPosition(new Vector3(0, 5, 0), true);
 		Assert.Equal(new Vector3(0, 5, 0), cameraBase.transform.position);

@@ -213,7 +213,10 @@ public class FrameTests : SceneTest
 		Assert.InRange(slow.saturation, 0.23f, 0.27f);
 		Seconds(0.6f);
 		Assert.Equal(1f, fast.saturation);
-		Assert.False(resaturate.enabled);
+		Assert.True(resaturate.enabled);
 		Assert.InRange(slow.saturation, 0.5f, 0.6f);
+		Seconds(1);
+		Assert.Equal(1f, slow.saturation);
+		Assert.False(resaturate.enabled);
 	}
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,40 @@ public class MeshToolTests : SceneTest
 		}
 		mesh.triangles = triangles;
 		return mesh;
+	}
+
+	// A strip of 22000 triangles on 22002 shared vertices, more than a mesh may hold at three vertices
+	// a triangle, and one more triangle at lone.
+	private static Mesh Strip(Vector3 lone)
+	{
+		const int quads = 11000;
+		Vector3[] vertices = new Vector3[2 * quads + 5];
+		int[] triangles = new int[6 * quads + 3];
+		for (int i = 0; i <= quads; i++)
+		{
+			vertices[2 * i] = new Vector3(0, 0, i);
+			vertices[2 * i + 1] = new Vector3(0.5f, 0, i);
+		}
+		for (int i = 0; i < quads; i++)
+		{
+			new int[] { 2 * i, 2 * i + 1, 2 * i + 2, 2 * i + 2, 2 * i + 1, 2 * i + 3 }.CopyTo(triangles, 6 * i);
+		}
+		for (int i = 0; i < 3; i++)
+		{
+			vertices[2 * quads + 2 + i] = lone + new Vector3(i % 2, 0, i / 2);
+			triangles[6 * quads + i] = 2 * quads + 2 + i;
+		}
+		Mesh mesh = new Mesh();
+		mesh.vertices = vertices;
+		mesh.triangles = triangles;
+		return mesh;
+	}
+
+	private static void HoldsTheStrip(Transform piece)
+	{
+		Assert.Equal(22002, Split(piece).vertexCount);
+		Assert.Equal(66000, Split(piece).triangles.Length);
+		Assert.Equal(new Vector3(0.5f, 0, 11000), Split(piece).vertices[Split(piece).triangles[65999]]);
 	}
 
 	private MeshFilter Part(string name, Transform parent, Mesh mesh, Material material)
@@ -54,9 +89,12 @@ public class MeshToolTests : SceneTest
 		MeshFilter crossing = Part("Rock", slicer.transform, mesh, rock);
 		crossing.transform.position = new Vector3(0, 5, 0);
 		MeshFilter above = Part("Cloud", slicer.transform, MakeMesh(new Vector3(0, 9, 0), new Vector3(1, 9, 0), new Vector3(0, 9, 1)), rock);
+		MeshFilter strip = Part("Strip", slicer.transform, Strip(new Vector3(0, 9, 0)), rock);
 		Start();
 		slicer.sliceNow = true;
 		Frames(1);
+		HoldsTheStrip(strip.transform.GetChild(0));
+		slicer.SliceNow();
 		Assert.False(slicer.sliceNow);
 		Assert.False(crossing.GetComponent<MeshRenderer>().enabled);
 		Assert.Equal(2, crossing.transform.childCount);
@@ -82,9 +120,11 @@ public class MeshToolTests : SceneTest
 		crop.sharedMesh = MakeMesh(new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(1, 0, 1), new Vector3(-1, 0, 0), new Vector3(-1, 0, 1), new Vector3(-1, 1, 0));
 		cropper.cropObject = crop;
 		MeshFilter wall = Part("Wall", cropper.transform, MakeMesh(new Vector3(0, 0, 0), new Vector3(0.5f, 0, 0), new Vector3(0, 0.5f, 0), new Vector3(3, 0, 0), new Vector3(3.5f, 0, 0), new Vector3(3, 0.5f, 0)), null);
+		MeshFilter strip = Part("Strip", cropper.transform, Strip(new Vector3(3, 0, 0)), null);
 		Start();
 		cropper.cropNow = true;
 		Frames(1);
+		HoldsTheStrip(strip.transform.GetChild(1));
 		Assert.False(wall.GetComponent<MeshRenderer>().enabled);
 		Assert.Equal("Wall_CropB", wall.transform.GetChild(1).name);
 		Assert.Equal(Vector3.zero, Split(wall.transform.GetChild(1)).vertices[0]);
@@ -94,6 +134,7 @@ public class MeshToolTests : SceneTest
 		MeshFilter other = Part("Other", cropper.transform, wall.sharedMesh, null);
 		cropper.CropNow();
 		Assert.Equal(Vector3.zero, Split(other.transform.GetChild(0)).vertices[0]);
+		Assert.Equal(2, wall.transform.childCount);
 	}
 
 	[Fact]
@@ -150,12 +191,16 @@ public class MeshToolTests : SceneTest
 		triangle.normals = new Vector3[3];
 		triangle.uv = new Vector2[3];
 		Part("Quad", exporter.transform, quad, plain);
-		Part("Bare", exporter.transform, MakeMesh(Vector3.zero, Vector3.right, Vector3.up), plain);
+		Part("Bare", exporter.transform, MakeMesh(Vector3.zero, Vector3.right, Vector3.up), plain).transform.position = new Vector3(0.5f, 0, 0);
 		Part("Triangle", exporter.transform, triangle, plain);
 		exporter.exportNow = true;
+		CultureInfo commaDecimals = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		commaDecimals.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture = commaDecimals;
 		Start();
 		Frames(1);
 		string obj = File.ReadAllText(Path.Combine(dataPath, "Exported", "Parts.obj"));
+		Assert.Contains("g Bare\nv -0.5 0 0\n", obj);
 		Assert.Contains("f 2/2/2 1/1/1 3/3/3\n", obj);
 		Assert.EndsWith("f 9/6/6 8/5/5 10/7/7\n", obj);
 	}

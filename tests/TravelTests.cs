@@ -75,6 +75,11 @@ public class TravelTests : SceneTest
 		Assert.Same(scene.pathThere, scene.firstStop.GetPathByRouteID("Classic"));
 		scene.pathThere.enabled = false;
 		Assert.Null(scene.firstStop.GetPathByRouteID("Classic"));
+		Press(KeyCode.Space);
+		scene.pathThere.enabled = true;
+		Frames(1);
+		Press(KeyCode.Space);
+		Assert.Equal("Autopilot engaged.", scene.statusLabel.Text);
 	}
 
 	private TourPath TweenPath(bool waitForTweens, params float[] durations)

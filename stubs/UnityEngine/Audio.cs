@@ -8,7 +8,8 @@ namespace UnityEngine
 	{
 		public int samples { get; private set; }
 		public int frequency { get; private set; }
-		public bool isReadyToPlay { get { return true; } }
+		// Host control: false while the host has the clip still loading.
+		public bool isReadyToPlay { get; set; } = true;
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{

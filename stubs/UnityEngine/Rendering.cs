@@ -172,7 +172,21 @@ namespace UnityEngine
 		private Vector4[] tangentData = new Vector4[0];
 		private Color32[] colorData = new Color32[0];
 
-		public Vector3[] vertices { get { return (Vector3[])vertexData.Clone(); } set { vertexData = (Vector3[])value.Clone(); } }
+		// As in Unity 4, whose meshes have 16-bit indices, more than 65000 vertices are refused with an error
+		// and the mesh keeps its old ones.
+		public Vector3[] vertices
+		{
+			get { return (Vector3[])vertexData.Clone(); }
+			set
+			{
+				if (value.Length > 65000)
+				{
+					Debug.LogError("Mesh.vertices: " + value.Length + " vertices are more than a mesh may have (65000)");
+					return;
+				}
+				vertexData = (Vector3[])value.Clone();
+			}
+		}
 		public int[] triangles { get { return (int[])triangleData.Clone(); } set { triangleData = (int[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uvData.Clone(); } set { uvData = (Vector2[])value.Clone(); } }
 		public Vector3[] normals { get { return (Vector3[])normalData.Clone(); } set { normalData = (Vector3[])value.Clone(); } }
