@@ -42,7 +42,7 @@ public class TextLabel : MonoBehaviour
 	/// <summary>
 	/// Changing this value reloads font and text for the current language.
 	/// </summary>
-	public bool AlwayUseDefaultLanguage
+	public bool AlwaysUseDefaultLanguage
 	{
 		get
 		{

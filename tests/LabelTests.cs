@@ -40,7 +40,7 @@ public class LabelTests : SceneTest
 
 		Press(KeyCode.Alpha5);
 		Assert.Equal("Olá", label.Text);
-		label.AlwayUseDefaultLanguage = true;
+		label.AlwaysUseDefaultLanguage = true;
 		Assert.Equal("Hello", label.Text);
 		overridden.SetTextID(1);
 		Assert.Equal("Olá", overridden.Text);
