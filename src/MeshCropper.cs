@@ -85,24 +85,24 @@ public class MeshCropper : MonoBehaviour
 							// crossing a plane are not split.
 							Vector3 trianglePosWorld = (vertex0World + vertex1World + vertex2World) / 3.0f;
 							
-							bool isPositiveSideOfPlanes = true;
+							bool isInsideCrop = true;
 							// A centroid on the positive side of any plane counts as outside; with
 							// no planes everything counts as inside.
 							for(int p = 0; p < cropPlanes.Count; ++p)
 							{
 								if(cropPlanes[p].GetSide(trianglePosWorld))
 								{
-									isPositiveSideOfPlanes = false;
+									isInsideCrop = false;
 									break;
 								}
 							}
 							
 							// Picks which output gets the inside triangles: with the flag set,
 							// inside triangles go to B (index 1), otherwise to A (index 0).
-							int isPositiveSideOfPlanesInt = isPositiveSideOfPlanes ? 0 : 1;
+							int side = isInsideCrop ? 0 : 1;
 							if(requireAllVerticesToBeInsideCrop)
 							{
-								isPositiveSideOfPlanesInt = isPositiveSideOfPlanes ? 1 : 0;
+								side = isInsideCrop ? 1 : 0;
 							}
 							
 							// Each source vertex is added once per side and shared by that side's
@@ -113,29 +113,29 @@ public class MeshCropper : MonoBehaviour
 							foreach(int vertexIndex in new int[] { vertexIndex0, vertexIndex1, vertexIndex2 })
 							{
 								int newIndex;
-								if(!newIndexBySourceIndex[isPositiveSideOfPlanesInt].TryGetValue(vertexIndex, out newIndex))
+								if(!newIndexBySourceIndex[side].TryGetValue(vertexIndex, out newIndex))
 								{
-									newIndex = vertList[isPositiveSideOfPlanesInt].Count;
-									newIndexBySourceIndex[isPositiveSideOfPlanesInt].Add(vertexIndex, newIndex);
-									vertList[isPositiveSideOfPlanesInt].Add(vertices[vertexIndex]);
+									newIndex = vertList[side].Count;
+									newIndexBySourceIndex[side].Add(vertexIndex, newIndex);
+									vertList[side].Add(vertices[vertexIndex]);
 									if(vertexIndex < uvs.Length)
 									{
-										uvList[isPositiveSideOfPlanesInt].Add(uvs[vertexIndex]);
+										uvList[side].Add(uvs[vertexIndex]);
 									}
 									if(vertexIndex < normals.Length)
 									{
-										normList[isPositiveSideOfPlanesInt].Add(normals[vertexIndex]);
+										normList[side].Add(normals[vertexIndex]);
 									}
 									if(vertexIndex < tangents.Length)
 									{
-										tanList[isPositiveSideOfPlanesInt].Add(tangents[vertexIndex]);
+										tanList[side].Add(tangents[vertexIndex]);
 									}
 									if(vertexIndex < colors.Length)
 									{
-										colorList[isPositiveSideOfPlanesInt].Add(colors[vertexIndex]);
+										colorList[side].Add(colors[vertexIndex]);
 									}
 								}
-								indexList[isPositiveSideOfPlanesInt].Add(newIndex);
+								indexList[side].Add(newIndex);
 							}
 						}
 					}

@@ -23,7 +23,7 @@ public class MeshSlicer : MonoBehaviour
 		// in world space.
 		if(slicePlaneObject != null && slicePlaneObject.sharedMesh != null && slicePlaneObject.sharedMesh.vertexCount == 4)
 		{
-			Plane slicedPlane = new Plane(	slicePlaneObject.transform.localToWorldMatrix.MultiplyPoint(slicePlaneObject.sharedMesh.vertices[0]),
+			Plane slicePlane = new Plane(	slicePlaneObject.transform.localToWorldMatrix.MultiplyPoint(slicePlaneObject.sharedMesh.vertices[0]),
 											slicePlaneObject.transform.localToWorldMatrix.MultiplyPoint(slicePlaneObject.sharedMesh.vertices[1]),
 											slicePlaneObject.transform.localToWorldMatrix.MultiplyPoint(slicePlaneObject.sharedMesh.vertices[2]));
 			
@@ -77,7 +77,7 @@ public class MeshSlicer : MonoBehaviour
 							Vector3 trianglePosWorld = (vertex0World + vertex1World + vertex2World) / 3.0f;
 							
 							// Positive side goes to A (index 0), the other side to B (index 1).
-							int isPositiveSideOfPlane = slicedPlane.GetSide(trianglePosWorld) ? 0 : 1;
+							int side = slicePlane.GetSide(trianglePosWorld) ? 0 : 1;
 							
 							// Each source vertex is added once per side and shared by that side's
 							// triangles, so a side never holds more vertices than the source mesh
@@ -87,29 +87,29 @@ public class MeshSlicer : MonoBehaviour
 							foreach(int vertexIndex in new int[] { vertexIndex0, vertexIndex1, vertexIndex2 })
 							{
 								int newIndex;
-								if(!newIndexBySourceIndex[isPositiveSideOfPlane].TryGetValue(vertexIndex, out newIndex))
+								if(!newIndexBySourceIndex[side].TryGetValue(vertexIndex, out newIndex))
 								{
-									newIndex = vertList[isPositiveSideOfPlane].Count;
-									newIndexBySourceIndex[isPositiveSideOfPlane].Add(vertexIndex, newIndex);
-									vertList[isPositiveSideOfPlane].Add(vertices[vertexIndex]);
+									newIndex = vertList[side].Count;
+									newIndexBySourceIndex[side].Add(vertexIndex, newIndex);
+									vertList[side].Add(vertices[vertexIndex]);
 									if(vertexIndex < uvs.Length)
 									{
-										uvList[isPositiveSideOfPlane].Add(uvs[vertexIndex]);
+										uvList[side].Add(uvs[vertexIndex]);
 									}
 									if(vertexIndex < normals.Length)
 									{
-										normList[isPositiveSideOfPlane].Add(normals[vertexIndex]);
+										normList[side].Add(normals[vertexIndex]);
 									}
 									if(vertexIndex < tangents.Length)
 									{
-										tanList[isPositiveSideOfPlane].Add(tangents[vertexIndex]);
+										tanList[side].Add(tangents[vertexIndex]);
 									}
 									if(vertexIndex < colors.Length)
 									{
-										colorList[isPositiveSideOfPlane].Add(colors[vertexIndex]);
+										colorList[side].Add(colors[vertexIndex]);
 									}
 								}
-								indexList[isPositiveSideOfPlane].Add(newIndex);
+								indexList[side].Add(newIndex);
 							}
 						}
 					}
