@@ -111,12 +111,12 @@ public class FlightCamera : MonoBehaviour
 			// rolls the horizon.
 			targetRotation = initialRotation * xQuaternion * yQuaternion;
 
-			Quaternion localRotation = this.transform.rotation;
+			Quaternion currentRotation = transform.rotation;
 			// Skipping the Slerp when the rotations already match stops it from repeating on tiny
 			// residual differences every frame.
-			if (!Approximately(localRotation, targetRotation))
+			if (!Approximately(currentRotation, targetRotation))
 			{
-				transform.rotation = useLookSmoothing ? Quaternion.Slerp(localRotation, targetRotation, moveWithoutAcceleration == true ? 0.5f : mouselookSmoothingFactor) : targetRotation;
+				transform.rotation = useLookSmoothing ? Quaternion.Slerp(currentRotation, targetRotation, moveWithoutAcceleration == true ? 0.5f : mouselookSmoothingFactor) : targetRotation;
 			}
 		}
 
@@ -178,20 +178,20 @@ public class FlightCamera : MonoBehaviour
 			}
 			else
 			{
-				Vector3 localPosition = transform.position;
+				Vector3 currentPosition = transform.position;
 				// Inside 0.01 units on every axis the camera counts as arrived and SmoothDamp
 				// stops running, so a small residual offset can remain.
-				if (!Approximately(localPosition, targetPosition, 0.01f))
+				if (!Approximately(currentPosition, targetPosition, 0.01f))
 				{
-					localPosition = Vector3.SmoothDamp(localPosition, targetPosition, ref currentVelocity, movementSmoothingFactor, Mathf.Infinity, Time.deltaTime);
+					currentPosition = Vector3.SmoothDamp(currentPosition, targetPosition, ref currentVelocity, movementSmoothingFactor, Mathf.Infinity, Time.deltaTime);
 				    
 					if (characterController == null)
 					{
-						transform.position = localPosition;
+						transform.position = currentPosition;
 					}
 					else
 					{
-					    CollisionFlags collisionFlags = characterController.Move(localPosition - previousPosition);
+					    CollisionFlags collisionFlags = characterController.Move(currentPosition - previousPosition);
 
 						// Any collision except one that only touches the ground pulls the target
 						// back to the blocked position. Ground contact is excluded so the camera
@@ -201,7 +201,7 @@ public class FlightCamera : MonoBehaviour
 							targetPosition = transform.position;
 						}
 
-						localPosition = transform.position;
+						currentPosition = transform.position;
 					}
 					
 				}

@@ -106,27 +106,27 @@ public class MusicSource : MonoBehaviour
 		{
 			// Fade steps use the game's managed delta time, scaled by the time multiplier only
 			// when useManagedTime is set.
-			float useDeltaTime = Singleton<TimeController>.Instance.DeltaTime * (useManagedTime ? Singleton<TimeController>.Instance.TimeMultiplier : 1.0f);
+			float deltaTimeToUse = Singleton<TimeController>.Instance.DeltaTime * (useManagedTime ? Singleton<TimeController>.Instance.TimeMultiplier : 1.0f);
 			
-			float targetVolumeMultipler = Singleton<AudioController>.Instance.GetVolumeMultiplierByTrack(trackNumber);
+			float trackVolumeMultiplier = Singleton<AudioController>.Instance.GetVolumeMultiplierByTrack(trackNumber);
 			
-			float _targetVolume = targetVolume * targetVolumeMultipler;
+			float scaledTargetVolume = targetVolume * trackVolumeMultiplier;
 			// Volume moves by maxVolume / fadeDuration per second toward the track-scaled target;
 			// e.g. max 1 and 2 s gives 0.5 per second, and it stops exactly at the target.
-			if(audioSource.volume < _targetVolume)
+			if(audioSource.volume < scaledTargetVolume)
 			{
-				audioSource.volume = Mathf.Clamp(audioSource.volume + useDeltaTime * (maxVolume / volumeFadeDurationInSeconds), 0.0f, maxVolume);
-				if(audioSource.volume > _targetVolume)
+				audioSource.volume = Mathf.Clamp(audioSource.volume + deltaTimeToUse * (maxVolume / volumeFadeDurationInSeconds), 0.0f, maxVolume);
+				if(audioSource.volume > scaledTargetVolume)
 				{
-					audioSource.volume = _targetVolume;
+					audioSource.volume = scaledTargetVolume;
 				}
 			}
-			else if(audioSource.volume > _targetVolume)
+			else if(audioSource.volume > scaledTargetVolume)
 			{
-				audioSource.volume = Mathf.Clamp(audioSource.volume - useDeltaTime * (maxVolume / volumeFadeDurationInSeconds), 0.0f, maxVolume);
-				if(audioSource.volume < _targetVolume)
+				audioSource.volume = Mathf.Clamp(audioSource.volume - deltaTimeToUse * (maxVolume / volumeFadeDurationInSeconds), 0.0f, maxVolume);
+				if(audioSource.volume < scaledTargetVolume)
 				{
-					audioSource.volume = _targetVolume;
+					audioSource.volume = scaledTargetVolume;
 				}
 			}
 			

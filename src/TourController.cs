@@ -147,7 +147,7 @@ public class TourController : Singleton<TourController>
 					{remainingTimeUntilReady = 0.0f;
 					 SetReady();}}
 			 else
-				{bool processButtonWasPressed = false;
+				{bool proceedButtonWasPressed = false;
 				 // A null duration means normal travel at the current multiplier. 1 and 3 are
 				 // target journey lengths in seconds for the very fast and fast presses.
 				 float? proceedPathTotalTravelTime = null;
@@ -155,17 +155,17 @@ public class TourController : Singleton<TourController>
 				 // Only one press is handled per frame, and the plain proceed has priority over
 				 // the faster ones.
 				 if (InputHelper.WasFunctionPressed(proceedFunction))
-					{processButtonWasPressed = true;
+					{proceedButtonWasPressed = true;
 					 proceedPathTotalTravelTime = null;}
 				 else if (InputHelper.WasFunctionPressed(veryFastProceedFunction))
-					{processButtonWasPressed = true;
+					{proceedButtonWasPressed = true;
 					 proceedPathTotalTravelTime = 1.0f;}
 				 else if (InputHelper.WasFunctionPressed(fastProceedFunction))
-					{processButtonWasPressed = true;
+					{proceedButtonWasPressed = true;
 					 proceedPathTotalTravelTime = 3.0f;}
 				 
 				
-				 if (processButtonWasPressed)
+				 if (proceedButtonWasPressed)
 					{if ((currentStop != null) && (currentPath == null))
 						{TourPath chosenPath = currentStop.GetPathByRouteID(currentRouteID);
 						 // The stop is left only when an enabled path matches the current route;

@@ -60,8 +60,8 @@ public class TriggerZoneController : MonoBehaviour
 			 
 			 // Once set, this flag blocks the in-range music loop below, so first-entry music
 			 // takes priority for that frame.
-			 var newFirstEntryMusicSource = false;
-			 MusicSource musicToPlayOnEntry = null;
+			 bool newMusicChange = false;
+			 MusicSource musicToPlay = null;
 			 float musicToPlayVolume = 1.0f;
 			 float musicToPlayFadeDurationInSeconds = 2.0f;
 			 bool syncMusicToPlay = false;
@@ -77,8 +77,8 @@ public class TriggerZoneController : MonoBehaviour
 			 	 audioClipToPlayOnEntryVolume = zonesWithinRange[0].firstEntryAudioClipVolume;
 
 				 if (zonesWithinRange[0].firstEntryMusic != null)
-					{newFirstEntryMusicSource = true;
-					 musicToPlayOnEntry = zonesWithinRange[0].firstEntryMusic;
+					{newMusicChange = true;
+					 musicToPlay = zonesWithinRange[0].firstEntryMusic;
 			 		 musicToPlayVolume = zonesWithinRange[0].firstEntryMusicVolume;
 					 musicToPlayFadeDurationInSeconds = zonesWithinRange[0].firstEntryMusicFadeDurationInSeconds;
 					 syncMusicToPlay = zonesWithinRange[0].syncFirstEntryMusic;}
@@ -93,10 +93,10 @@ public class TriggerZoneController : MonoBehaviour
 			 foreach (TriggerZone zone in zonesWithinRange)
 				{// Music - if there are overlapping zones with music, give
 			 	 // priority to whichever one is closest to the player
-			 	 if ((! newFirstEntryMusicSource) &&
+			 	 if ((! newMusicChange) &&
 					 (zone.updateMusicWhileInRange))
-					{newFirstEntryMusicSource = true;
-					 musicToPlayOnEntry = zone.musicToPlay;
+					{newMusicChange = true;
+					 musicToPlay = zone.musicToPlay;
 			 		 musicToPlayVolume = zone.musicToPlayVolume;
 					 musicToPlayFadeDurationInSeconds = zone.musicFadeDurationInSeconds;
 			 		 syncMusicToPlay = zone.syncMusic;}
@@ -111,9 +111,9 @@ public class TriggerZoneController : MonoBehaviour
 			
 			 // These calls repeat every frame while a zone with in-range music is nearby. A null
 			 // music source fades the music out instead.
-			 if (newFirstEntryMusicSource)
-				{if (musicToPlayOnEntry != null)
-					{Singleton<AudioController>.Instance.PlayMusic(musicToPlayOnEntry, musicToPlayVolume, musicToPlayFadeDurationInSeconds, syncMusicToPlay);}
+			 if (newMusicChange)
+				{if (musicToPlay != null)
+					{Singleton<AudioController>.Instance.PlayMusic(musicToPlay, musicToPlayVolume, musicToPlayFadeDurationInSeconds, syncMusicToPlay);}
 				 else
 					{Singleton<AudioController>.Instance.FadeOut(musicToPlayFadeDurationInSeconds);}}}}
 	
