@@ -45,10 +45,10 @@ public class LanguageManager : Singleton<LanguageManager>
 		hideFlags = HideFlags.None;		// we want the components to save as we switch languages in between Play sessions
 
 		// look for a language bundle to load as a defaul set of strings
-		GameObject languageBundleBundleObject = GameObject.Find("DefaultLanguageBundle");
+		GameObject defaultLanguageBundleObject = GameObject.Find("DefaultLanguageBundle");
 		
-		if (languageBundleBundleObject != null) {
-			LanguageBundle languageBundle = languageBundleBundleObject.GetComponent<LanguageBundle>();
+		if (defaultLanguageBundleObject != null) {
+			LanguageBundle languageBundle = defaultLanguageBundleObject.GetComponent<LanguageBundle>();
 
 			// reload the supported languages based on the contents of the language bundle
 			ReloadLanguages ( languageBundle );
@@ -148,9 +148,9 @@ public class LanguageManager : Singleton<LanguageManager>
 
 				PlayerPrefs.SetInt ( "langpackversion", latestVersion );
 
-				AssetBundle languageBundleBundle = languageBundleUpdateDownloader.assetBundle;
-				if ( languageBundleBundle != null ) {
-					languageBundleObject = ( GameObject )Instantiate ( languageBundleBundle.mainAsset );
+				AssetBundle languageAssetBundle = languageBundleUpdateDownloader.assetBundle;
+				if ( languageAssetBundle != null ) {
+					languageBundleObject = ( GameObject )Instantiate ( languageAssetBundle.mainAsset );
 					if ( languageBundleObject != null ) {
 						LanguageBundle languageBundle = languageBundleObject.GetComponent<LanguageBundle>();
 						ReloadLanguages ( languageBundle );
@@ -195,9 +195,9 @@ public class LanguageManager : Singleton<LanguageManager>
 		}				
 
 		if (PlayerPrefs.HasKey(languageKey)) {
-			int tempLanguageIndex = PlayerPrefs.GetInt(languageKey);
-			if ( tempLanguageIndex >= 0 && tempLanguageIndex < supportedLanguages.Length ) {
-				currentLanguageIndex = tempLanguageIndex;
+			int savedLanguageIndex = PlayerPrefs.GetInt(languageKey);
+			if ( savedLanguageIndex >= 0 && savedLanguageIndex < supportedLanguages.Length ) {
+				currentLanguageIndex = savedLanguageIndex;
 			}
 		} else {
 			// guess the language based on the application language
