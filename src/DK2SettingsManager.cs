@@ -413,7 +413,7 @@ public class DK2SettingsManager : Singleton<DK2SettingsManager>
 				// steps test 0.2, 0.15, 0.1 and 0.05. If only the first two hit, the value is 0.5.
 				for ( int i = 0; i < collisionCheckSteps; ++i )
 				{
-					float testRadius = collisionCheckRadius - collisionCheckRadius * ( ( ( float )i ) / ( ( float )collisionCheckSteps ) );
+					float testRadius = collisionCheckRadius - collisionCheckRadius * ( ( float )i / collisionCheckSteps );
 					
 					bool collided = false;
 					
@@ -432,7 +432,7 @@ public class DK2SettingsManager : Singleton<DK2SettingsManager>
 					
 					if ( collided )
 					{
-						currentCollisionWarningValue = Mathf.Clamp01( ( float )( i + 1 ) / ( float )( collisionCheckSteps ) );
+						currentCollisionWarningValue = Mathf.Clamp01( ( float )( i + 1 ) / collisionCheckSteps );
 					}
 					else
 					{
@@ -607,8 +607,6 @@ public class DK2SettingsManager : Singleton<DK2SettingsManager>
 	/// </summary>
 	public float GetCameraOutOfBoundsValue()
 	{
-		float result = 0f;
-
-		return ( result );
+		return 0f;
 	}
 }

@@ -105,8 +105,7 @@ public class ExportableGameObject : MonoBehaviour
 	private void CenterPivot( Mesh mesh )
 	{
 		mesh.RecalculateBounds();
-		Bounds bnd = mesh.bounds;
-		Vector3 center = bnd.center;
+		Vector3 center = mesh.bounds.center;
 		
 		Vector3[] vertices = mesh.vertices;
 		int[] faces = mesh.triangles;
@@ -204,7 +203,7 @@ public class ExportableGameObject : MonoBehaviour
 					Texture texture = mats[ material ].GetTexture( propertyName );
 					if ( texture != null )
 					{
-						objMat.textureData.Add( ConvertToTexture2D( mats[ material ].GetTexture( propertyName ) ) );
+						objMat.textureData.Add( ConvertToTexture2D( texture ) );
 					}
 				}
 			}
@@ -247,9 +246,7 @@ public class ExportableGameObject : MonoBehaviour
 	Texture2D ConvertToTexture2D( Texture texture )
 	{
 		// Textures that are not Texture2D, such as render textures, give null and get no map line.
-		Texture2D tex = texture as Texture2D;
-
-		return ( tex );
+		return texture as Texture2D;
 	}
 	
 	private void Clear()
@@ -280,11 +277,11 @@ public class ExportableGameObject : MonoBehaviour
 					{
 						// Needs a readable texture; textures that encode to no bytes get no map
 						// line.
-						byte[] _bytes = textureData.EncodeToPNG();
-						if ( ( _bytes != null ) && ( _bytes.Length > 0 ) )
+						byte[] pngBytes = textureData.EncodeToPNG();
+						if ( ( pngBytes != null ) && ( pngBytes.Length > 0 ) )
 						{
 							string textureFilename = kvp.Value.name + "_" + textureData.name + ".png";
-							File.WriteAllBytes( folder + "/" + textureFilename, _bytes );
+							File.WriteAllBytes( folder + "/" + textureFilename, pngBytes );
 							sw.Write( "map_Kd {0}\n", textureFilename );
 						}
 					}

@@ -57,7 +57,7 @@ public class MusicSource : MonoBehaviour
 	public float PlaybackPercentage { get {
 		if(IsPlaying && audioSource.clip.samples > 0)
 		{
-			return (float)audioSource.timeSamples / (float)audioSource.clip.samples;
+			return (float)audioSource.timeSamples / audioSource.clip.samples;
 		}
 		return 0.0f;
 	} }
@@ -72,7 +72,7 @@ public class MusicSource : MonoBehaviour
 		{
 			// Rewinds by frequency × seconds samples, clamped at 0; e.g. 44100 Hz and 2 s moves
 			// back 88200 samples.
-			audioSource.timeSamples = (int)Mathf.Max(0, audioSource.timeSamples - ((float)audioSource.clip.frequency * rewindAmountInSeconds));
+			audioSource.timeSamples = (int)Mathf.Max(0, audioSource.timeSamples - (audioSource.clip.frequency * rewindAmountInSeconds));
 		}
 	}
 	
