@@ -51,7 +51,7 @@ public class FramerateManager : Singleton<FramerateManager>
 		}
 	}
 
-	public new void Start()
+	public void Start()
 	{
 		if (PlayerPrefs.HasKey(alwaysShowFPSKey))
 		{

@@ -62,9 +62,9 @@ public class OneShotAudioSource : MonoBehaviour
 					}
 					else
 					{
-						                            // A zero duration, as set by Stop, silences the
-						                            // sound within one frame.
-						                            audioSource.volume = 0f;
+						// A zero duration, as set by Stop, silences the
+						// sound within one frame.
+						audioSource.volume = 0f;
 					}
 
 					if (audioSource.volume == 0f)
