@@ -141,11 +141,11 @@ public class FlightCamera : MonoBehaviour
 				rotationToUse = useForwardDirectionFromOtherObject.rotation;
 			}
 			
-			float newPositionZ = InputHelper.GetAnalogValue(moveForwardFunction, moveBackwardFunction) * adjustedMovementSpeed;
-			float newPositionX = InputHelper.GetAnalogValue(moveLeftFunction, moveRightFunction) * adjustedMovementSpeed;
-			float newPositionY = InputHelper.GetAnalogValue(moveUpFunction, moveDownFunction) * adjustedMovementSpeed * verticalMovementMultiplier;
+			float velocityZ = InputHelper.GetAnalogValue(moveForwardFunction, moveBackwardFunction) * adjustedMovementSpeed;
+			float velocityX = InputHelper.GetAnalogValue(moveLeftFunction, moveRightFunction) * adjustedMovementSpeed;
+			float velocityY = InputHelper.GetAnalogValue(moveUpFunction, moveDownFunction) * adjustedMovementSpeed * verticalMovementMultiplier;
 
-			Vector3 targetVelocity = new Vector3(newPositionX, newPositionY, newPositionZ);
+			Vector3 targetVelocity = new Vector3(velocityX, velocityY, velocityZ);
 			
 			if (targetVelocity != Vector3.zero)
 			{

@@ -5,7 +5,7 @@ Simple script that simply displays the current frame rate.
 */
 public class FramerateIndicator : MonoBehaviour
 {
-	private const string formattedFPS = "{0:000} FPS";
+	private const string fpsFormat = "{0:000} FPS";
 
 	private TextLabel textLabel;
 
@@ -25,7 +25,7 @@ public class FramerateIndicator : MonoBehaviour
 			if (Singleton<FramerateManager>.Instance.showFramerate)
 			{
 				textLabel.SetTextColor(Color.green);
-				textLabel.Text = string.Format(formattedFPS, FramerateManager.currentFrameRate);
+				textLabel.Text = string.Format(fpsFormat, FramerateManager.currentFrameRate);
 			}
 			else
 			{
@@ -37,11 +37,11 @@ public class FramerateIndicator : MonoBehaviour
 		else if (FramerateManager.currentFrameRate >= (Screen.currentResolution.refreshRate - 10))
 		{
 			textLabel.SetTextColor(Color.yellow);
-			textLabel.Text = string.Format(formattedFPS, FramerateManager.currentFrameRate);
+			textLabel.Text = string.Format(fpsFormat, FramerateManager.currentFrameRate);
 		}
 		else
 		{
-			textLabel.Text = string.Format(formattedFPS, FramerateManager.currentFrameRate);
+			textLabel.Text = string.Format(fpsFormat, FramerateManager.currentFrameRate);
 			textLabel.SetTextColor(Color.red);
 		}
 	}

@@ -25,13 +25,13 @@ public class ScreenshotCapture : MonoBehaviour
 			Directory.CreateDirectory(fullScreenshotPath);
 		}
 
-		string[] existingScreenShotNames = Directory.GetFiles(fullScreenshotPath, "screenshot-*.png");
+		string[] existingScreenshotPaths = Directory.GetFiles(fullScreenshotPath, "screenshot-*.png");
 		
 		// find what the largest screenshot number that already exists
 		int maxNumberFound = 0;
-		for (int i=0; i<existingScreenShotNames.Length; i++)
+		for (int i=0; i<existingScreenshotPaths.Length; i++)
 		{
-			string fileNameNoExtension = Path.GetFileNameWithoutExtension(existingScreenShotNames[i]);
+			string fileNameNoExtension = Path.GetFileNameWithoutExtension(existingScreenshotPaths[i]);
 			string[] nameParts = fileNameNoExtension.Split(new char[] {'-'});
 			int number;
 			// Only names of the form screenshot-N count; names with extra dashes or a non-number
